@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AstrologyScreensaver
+{
+    public partial class App : Application
+    {
+    }
+}
