@@ -289,7 +289,10 @@ namespace AstrologyScreensaver.Engine
                             Planet2    = planets[j].Planet,
                             Type       = type,
                             Orb        = raw,
-                            IsApplying = planets[i].Speed > 0
+                            // Applying while the orb shrinks: the signs of (separation - aspect
+                            // angle), of the signed separation and of the relative speed decide it.
+                            IsApplying = (rawDiff - angle) * NormPI(planets[j].Longitude - planets[i].Longitude)
+                                       * (planets[j].Speed - planets[i].Speed) < 0
                         });
                     }
                 }

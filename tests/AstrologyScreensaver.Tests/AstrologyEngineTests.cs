@@ -75,6 +75,21 @@ namespace AstrologyScreensaver.Tests
             Assert.Equal(c.Aspects.OrderBy(a => a.Orb).Select(a => a.Orb), c.Aspects.Select(a => a.Orb));
         }
 
+        // Jupiter overtook Saturn at 2020-12-21 18:20 UTC and the Moon stood opposite the Sun at
+        // 2025-01-13 22:27 UTC: half a day before, each aspect is applying; half a day after,
+        // separating.
+        [Fact]
+        public void Aspects_ApplyUntilExact_ThenSeparate()
+        {
+            static bool Applying(ChartData c, PlanetId p1, PlanetId p2, AspectType type)
+                => c.Aspects.Single(a => a.Planet1 == p1 && a.Planet2 == p2 && a.Type == type).IsApplying;
+
+            Assert.True (Applying(Chart(2020, 12, 21,  6, 20), PlanetId.Jupiter, PlanetId.Saturn, AspectType.Conjunction));
+            Assert.False(Applying(Chart(2020, 12, 22,  6, 20), PlanetId.Jupiter, PlanetId.Saturn, AspectType.Conjunction));
+            Assert.True (Applying(Chart(2025,  1, 13, 10, 27), PlanetId.Sun,     PlanetId.Moon,   AspectType.Opposition));
+            Assert.False(Applying(Chart(2025,  1, 14, 10, 27), PlanetId.Sun,     PlanetId.Moon,   AspectType.Opposition));
+        }
+
         // Full Moon 2025-01-13 22:27 UTC, new Moon 2025-01-29 12:36 UTC. A day either side of full
         // the Moon is still in the Full Moon band but over 3° from opposition.
         [Fact]
