@@ -142,6 +142,8 @@ namespace AstrologyScreensaver
                 RefreshChart();
                 return;
             }
+            // Ctrl on its own arrives first and waits for the F of Ctrl+F
+            if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl) return;
             // Any other key closes the screensaver
             Application.Current.Shutdown();
         }
