@@ -274,25 +274,25 @@ public static class ChartRenderer
         // Five passes cap the work. A tight cluster may still overlap after them.
         for (int pass = 0; pass < 5; pass++)
         {
-            for (int i = 1; i < placed.Count; i++)
+            for (int i = 1; i <= placed.Count; i++)
             {
                 // The list is sorted, so this difference is normally small and positive. After
                 // nudging, the previous glyph can end up past the current one; for example 100 and
-                // 98 give Norm360(-2) = 358, which the next line turns back into 2. Only
-                // neighbours in the list are compared, so the last and first glyphs are never
-                // checked against each other across the wrap.
-                double delta = Norm360(placed[i].canvasDeg - placed[i - 1].canvasDeg);
+                // 98 give Norm360(-2) = 358, which the next line turns back into 2. The last step
+                // wraps round to compare the last glyph with the first, across 0/360.
+                int k = i % placed.Count;
+                double delta = Norm360(placed[k].canvasDeg - placed[i - 1].canvasDeg);
                 if (delta > 300) delta = 360 - delta;
                 if (delta < minSepDeg)
                 {
                     var prev = placed[i - 1];
-                    var cur  = placed[i];
+                    var cur  = placed[k];
                     // Each hit moves the pair 7° further apart. Over five passes one pair can move
                     // at most 35°. Only canvasDeg is changed; canvasDeg2 keeps the true angle for
                     // the anchor dot. Nudged angles can drift below 0 or above 360, which Polar
                     // accepts because cos and sin are periodic.
                     placed[i - 1] = (prev.canvasDeg - nudgeAmount, prev.canvasDeg2, prev.p);
-                    placed[i]     = (cur.canvasDeg  + nudgeAmount, cur.canvasDeg2,  cur.p);
+                    placed[k]     = (cur.canvasDeg  + nudgeAmount, cur.canvasDeg2,  cur.p);
                 }
             }
         }
