@@ -97,45 +97,45 @@ public static class ChartRenderer
         // Outer rim sits just at the canvas edge with a hair of padding; this
         // lets the zodiac band read as a standalone decorative halo instead
         // of being squeezed against the rim.
-        double rTopGrey    = R * 0.98;   // outer rim
+        double rRim         = R * 0.98;   // outer rim
         // These radii are fractions of R and must decrease inward in this order, or bands overlap
         // in the wrong order.
-        double rZodiac     = R * 0.87;   // outer edge of zodiac band
-        double rBottomGrey = R * 0.76;   // inner edge of zodiac band
-        double rRing       = R * 0.73;   // outer end of house cusp ticks
-        double rHouse      = R * 0.70;   // housings band
-        double rHouseNums  = R * 0.58;   // planet glyph ring
-        double rHouseInner = R * 0.44;
-        double rAspect     = R * 0.22;
+        double rZodiac      = R * 0.87;   // outer edge of zodiac band
+        double rZodiacInner = R * 0.76;   // inner edge of zodiac band
+        double rTick        = R * 0.73;   // outer end of house cusp ticks
+        double rHouse       = R * 0.70;   // house band
+        double rGlyphRing   = R * 0.58;   // planet glyph ring
+        double rAspect      = R * 0.44;   // aspect circle
+        double rEmblem      = R * 0.22;   // centre emblem
 
         // ---------- Backgrounds ----------
         // Top band tile — sits behind the zodiac glyphs.
-        DrawRing(canvas, cx, cy, rTopGrey,    Color.FromRgb(0x0E, 0x0B, 0x1E), RimColor, 1.0);
+        DrawRing(canvas, cx, cy, rRim,         Color.FromRgb(0x0E, 0x0B, 0x1E), RimColor, 1.0);
         // Children are stacked in the order they are added. Each smaller ring is drawn after the
         // larger one so it covers the larger one's centre, and that is how the bands are formed.
-        DrawRing(canvas, cx, cy, rBottomGrey, Color.FromRgb(0x0E, 0x0B, 0x1E), RimColor, 0.5);
+        DrawRing(canvas, cx, cy, rZodiacInner, Color.FromRgb(0x0E, 0x0B, 0x1E), RimColor, 0.5);
         // House band — slightly darker so cusps stand out.
-        DrawRing(canvas, cx, cy, rHouse,      Color.FromRgb(0x0A, 0x08, 0x16), RimColor, 0.5);
+        DrawRing(canvas, cx, cy, rHouse,       Color.FromRgb(0x0A, 0x08, 0x16), RimColor, 0.5);
         // Inner backdrop for the aspect lines.
-        DrawRing(canvas, cx, cy, rHouseInner, Color.FromRgb(0x0A, 0x08, 0x16), DimColor, 0.3);
+        DrawRing(canvas, cx, cy, rAspect,      Color.FromRgb(0x0A, 0x08, 0x16), DimColor, 0.3);
 
         // ---------- Zodiac wheel (12 wedges + glyphs) ----------
-        DrawZodiacWheel(canvas, cx, cy, rZodiac, rBottomGrey, chart.Ascendant);
+        DrawZodiacWheel(canvas, cx, cy, rZodiac, rZodiacInner, chart.Ascendant);
 
         // ---------- Houses (lines + cusps + numbers) ----------
-        DrawHouses(canvas, cx, cy, rHouse, rRing, chart);
+        DrawHouses(canvas, cx, cy, rHouse, rTick, chart);
 
         // ---------- Aspect lines (innermost circle) ----------
-        DrawAspects(canvas, cx, cy, rHouseInner, chart);
+        DrawAspects(canvas, cx, cy, rAspect, chart);
 
         // ---------- Planets ----------
-        DrawPlanets(canvas, cx, cy, rHouseNums, rBottomGrey, chart);
+        DrawPlanets(canvas, cx, cy, rGlyphRing, rZodiacInner, chart);
 
         // ---------- Center decorative disc ----------
-        DrawCenterEmblem(canvas, cx, cy, rAspect);
+        DrawCenterEmblem(canvas, cx, cy, rEmblem);
 
         // ---------- Asc/Dsc acronyms in the rim ----------
-        DrawAscDscLabels(canvas, cx, cy, rTopGrey + 10, chart.Ascendant);
+        DrawAscDscLabels(canvas, cx, cy, rRim + 10, chart.Ascendant);
     }
 
     // =========================================================================
@@ -177,7 +177,7 @@ public static class ChartRenderer
 
     // ---------- Houses ----------
     private static void DrawHouses(Canvas canvas, double cx, double cy,
-        double rInner, double rHouse, ChartData chart)
+        double rHouse, double rTick, ChartData chart)
     {
         double asc = chart.Ascendant;
 
@@ -195,15 +195,15 @@ public static class ChartRenderer
             // house band and the zodiac band.
             var col = new SolidColorBrush(isAngular ? GoldColor : DimColor);
             double th = isAngular ? 1.5 : 0.6;
-            var p0 = Polar(cx, cy, rInner, cs);
-            var p1 = Polar(cx, cy, rHouse, cs);
+            var p0 = Polar(cx, cy, rHouse, cs);
+            var p1 = Polar(cx, cy, rTick, cs);
             DrawLine(canvas, p0, p1, col, th);
 
             // House number — drawn in lavender.
             double span = Norm360(next.Longitude - cusp.Longitude);
             double midDeg = EclToCanvas(cusp.Longitude + span / 2, asc);
             // House numbers sit at 81% of the house radius, inside the cusp ticks.
-            double numR = rInner * 0.81;
+            double numR = rHouse * 0.81;
             var (mx, my) = Polar(cx, cy, numR, midDeg);
             DrawBoldText(canvas, cusp.Number.ToString(), mx, my, 12,
                 new SolidColorBrush(Color.FromRgb(0xA0, 0x50, 0xDC)), center: true);
@@ -354,7 +354,7 @@ public static class ChartRenderer
         var glow = new RadialGradientBrush(
             Color.FromArgb(40, 0x78, 0x50, 0xC8),
             Color.FromArgb( 0, 0x00, 0x00, 0x00));
-        // Passing r × 1.5 as the radius makes the glow 3r wide, spreading past rAspect. The
+        // Passing r × 1.5 as the radius makes the glow 3r wide, spreading past rEmblem. The
         // gradient fades to fully transparent at its rim.
         DrawFilledEllipse(canvas, cx, cy, r * 1.5, glow);
     }
