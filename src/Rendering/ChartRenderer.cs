@@ -246,7 +246,7 @@ public static class ChartRenderer
         }
     }
 
-    // ---------- Planets: glyph + micro-panel, NO shapes ----------
+    // ---------- Planets: anchor dot, glyph and readout ----------
     // Layout per planet:
     //   1. Tiny gold dot at the planet's true position — anchor / origin.
     //   2. Faint connector line from the dot to the glyph.
@@ -258,7 +258,7 @@ public static class ChartRenderer
     {
         double asc = chart.Ascendant;
 
-        var placed = new List<(double canvasDeg, double canvasDeg2, PlanetPosition p)>();
+        var placed = new List<(double glyphDeg, double trueDeg, PlanetPosition p)>();
         foreach (var p in chart.Planets)
         {
             double cdeg = EclToCanvas(p.Longitude, asc);
@@ -266,7 +266,7 @@ public static class ChartRenderer
         }
         // The list is sorted by the true canvas angle so that planets close in the sky are next to
         // each other for the pairwise nudging below.
-        placed.Sort((a, b) => a.Item2.CompareTo(b.Item2));
+        placed.Sort((a, b) => a.trueDeg.CompareTo(b.trueDeg));
 
         // Collision nudging — glyphs closer than minSepDeg are pushed apart.
         const double minSepDeg   = 14.0;
@@ -281,36 +281,32 @@ public static class ChartRenderer
                 // 98 give Norm360(-2) = 358, which the next line turns back into 2. The last step
                 // wraps round to compare the last glyph with the first, across 0/360.
                 int k = i % placed.Count;
-                double delta = Norm360(placed[k].canvasDeg - placed[i - 1].canvasDeg);
+                double delta = Norm360(placed[k].glyphDeg - placed[i - 1].glyphDeg);
                 if (delta > 300) delta = 360 - delta;
                 if (delta < minSepDeg)
                 {
                     var prev = placed[i - 1];
                     var cur  = placed[k];
                     // Each hit moves the pair 7° further apart. Over five passes one pair can move
-                    // at most 35°. Only canvasDeg is changed; canvasDeg2 keeps the true angle for
-                    // the anchor dot. Nudged angles can drift below 0 or above 360, which Polar
+                    // at most 35°. Only glyphDeg is changed; trueDeg keeps the true angle for the
+                    // anchor dot. Nudged angles can drift below 0 or above 360, which Polar
                     // accepts because cos and sin are periodic.
-                    placed[i - 1] = (prev.canvasDeg - nudgeAmount, prev.canvasDeg2, prev.p);
-                    placed[k]     = (cur.canvasDeg  + nudgeAmount, cur.canvasDeg2,  cur.p);
+                    placed[i - 1] = (prev.glyphDeg - nudgeAmount, prev.trueDeg, prev.p);
+                    placed[k]     = (cur.glyphDeg  + nudgeAmount, cur.trueDeg,  cur.p);
                 }
             }
         }
 
         // Anchor dots live just inside the ring's edge — close enough
         // that the trail to the glyph reads as a measured little leader.
-        const double DOT_INSET      = 5;
+        const double dotInset    = 5;
 
-        foreach (var item in placed)
+        foreach (var (glyphDeg, trueDeg, p) in placed)
         {
-            double finalDeg = item.canvasDeg;
-            double realDeg  = item.canvasDeg2;
-            var    p        = item.p;
-
             // The dot uses the true angle while the glyph uses the nudged one. The connector line
             // shows which glyph belongs to which position.
-            var (px, py) = Polar(cx, cy, rRing - DOT_INSET, realDeg);
-            var (gx, gy) = Polar(cx, cy, rGlyph,            finalDeg);
+            var (px, py) = Polar(cx, cy, rRing - dotInset, trueDeg);
+            var (gx, gy) = Polar(cx, cy, rGlyph,           glyphDeg);
 
             // ---- (1) tiny gold dot on the ring ----
             DrawFilledCircle(canvas, px, py, 2.5, new SolidColorBrush(GoldColor));
