@@ -230,8 +230,8 @@ namespace AstrologyScreensaver.Engine
             chart.Aspects = ComputeAspects(chart.Planets);
 
             // ── Moon phase ────────────────────────────────────────────────
-            double sun  = chart.Planets[0].Longitude;
-            double moon = chart.Planets[1].Longitude;
+            double sun  = chart.Planets[(int)PlanetId.Sun].Longitude;
+            double moon = chart.Planets[(int)PlanetId.Moon].Longitude;
             // Elongation of the Moon from the Sun, in [0,360). 0 is new and 180 is full.
             double diff = Norm(moon - sun);
             chart.MoonPhaseAngle   = diff;
@@ -271,7 +271,7 @@ namespace AstrologyScreensaver.Engine
             {
                 // Angular separation folded into [0,180], so 350° and 10° are 20° apart and not
                 // 340°.
-                double rawDiff = Math.Abs(NormPI(planets[j].Longitude - planets[i].Longitude));
+                double separation = Math.Abs(NormPI(planets[j].Longitude - planets[i].Longitude));
 
                 // A pair is tested against every aspect type. Overlapping orbs can yield two
                 // aspects for one pair, for example at 145°: trine, off by 25°, is out, but at
@@ -279,19 +279,19 @@ namespace AstrologyScreensaver.Engine
                 // orb are kept.
                 foreach (var (type, angle) in AspectData.AspectAngles)
                 {
-                    double raw  = Math.Abs(rawDiff - angle);
-                    double orb  = AspectData.DefaultOrbs[type];
-                    if (raw <= orb)
+                    double orb    = Math.Abs(separation - angle);
+                    double maxOrb = AspectData.DefaultOrbs[type];
+                    if (orb <= maxOrb)
                     {
                         results.Add(new AspectData
                         {
                             Planet1    = planets[i].Planet,
                             Planet2    = planets[j].Planet,
                             Type       = type,
-                            Orb        = raw,
+                            Orb        = orb,
                             // Applying while the orb shrinks: the signs of (separation - aspect
                             // angle), of the signed separation and of the relative speed decide it.
-                            IsApplying = (rawDiff - angle) * NormPI(planets[j].Longitude - planets[i].Longitude)
+                            IsApplying = (separation - angle) * NormPI(planets[j].Longitude - planets[i].Longitude)
                                        * (planets[j].Speed - planets[i].Speed) < 0
                         });
                     }

@@ -38,9 +38,9 @@ public static class TextPanel
 
         // ── Moon phase ───────────────────────────────────────────────────
         AddSectionTitle(panel, "Moon");
-        // Planets[1] is the Moon because the engine adds bodies in SwePlanets order; reordering
-        // that array breaks this index.
-        var moon = chart.Planets[1];
+        // Planets is indexed by PlanetId because the engine adds bodies in SwePlanets order;
+        // reordering that array breaks this index.
+        var moon = chart.Planets[(int)PlanetId.Moon];
         AddRow(panel, $"{chart.MoonPhase}  {chart.MoonIllumination:0}%",
                       $"{SignGlyphs[(int)moon.Sign]} {SignNames[(int)moon.Sign]}  {moon.DegStr}",
                Gold, Silver);
