@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using AstrologyScreensaver.Engine;
@@ -24,7 +23,7 @@ namespace AstrologyScreensaver
 
         // Mouse-movement detection for screensaver exit
         private Point _lastMousePos;
-        private bool  _mouseMoved;
+        private bool  _hasMousePos;
 
         private readonly AppSettings _settings = AppSettings.Load();
 
@@ -158,7 +157,7 @@ namespace AstrologyScreensaver
             var pos = e.GetPosition(this);
             // The first MouseMove event only records a baseline, since WPF can raise one when the
             // window appears under a still cursor.
-            if (_mouseMoved)
+            if (_hasMousePos)
             {
                 // Movement counts only when either axis changes by more than 5 pixels since the
                 // last event, so small jitter does not close the window.
@@ -169,7 +168,7 @@ namespace AstrologyScreensaver
             // The position is updated on every event, so the 5-pixel threshold applies between
             // consecutive events, not from the first position.
             _lastMousePos = pos;
-            _mouseMoved   = true;
+            _hasMousePos  = true;
         }
 
         /// <summary>
