@@ -514,13 +514,13 @@ public static class ChartRenderer
 
         // IsClosed adds the final radial edge from innerStart back to outerStart.
         var fig = new PathFigure { StartPoint = outerStart, IsClosed = true, IsFilled = true };
-        // Outer arc: clockwise (SweepDirection.Clockwise = 1)
+        // Outer arc: clockwise
         fig.Segments.Add(new ArcSegment(
             outerEnd, new Size(rOuter, rOuter),
             0, largeArc, SweepDirection.Clockwise, true));
         // Radial line down to inner arc end
         fig.Segments.Add(new LineSegment(innerEnd, true));
-        // Inner arc: from eRad back to sRad — counter-clockwise = SweepDirection.Counterclockwise (0)
+        // Inner arc: from eRad back to sRad, counter-clockwise
         fig.Segments.Add(new ArcSegment(
             innerStart, new Size(rInner, rInner),
             0, largeArc, SweepDirection.Counterclockwise, true));
