@@ -271,7 +271,8 @@ namespace AstrologyScreensaver.Engine
             {
                 // Angular separation folded into [0,180], so 350° and 10° are 20° apart and not
                 // 340°.
-                double separation = Math.Abs(NormPI(planets[j].Longitude - planets[i].Longitude));
+                double signedSeparation = NormPI(planets[j].Longitude - planets[i].Longitude);
+                double separation       = Math.Abs(signedSeparation);
 
                 // A pair is tested against every aspect type. Overlapping orbs can yield two
                 // aspects for one pair, for example at 145°: trine, off by 25°, is out, but at
@@ -291,7 +292,7 @@ namespace AstrologyScreensaver.Engine
                             Orb        = orb,
                             // Applying while the orb shrinks: the signs of (separation - aspect
                             // angle), of the signed separation and of the relative speed decide it.
-                            IsApplying = (separation - angle) * NormPI(planets[j].Longitude - planets[i].Longitude)
+                            IsApplying = (separation - angle) * signedSeparation
                                        * (planets[j].Speed - planets[i].Speed) < 0
                         });
                     }
